@@ -18,12 +18,8 @@ namespace Cvte.Windows.Media.Imaging
         public static Bitmap ToBitmap(this BitmapSource source, ImageFormat format)
         {
             var encoder = format == ImageFormat.Jpg ? (BitmapEncoder)new JpegBitmapEncoder() : new PngBitmapEncoder();
-            encoder.Frames.Add(BitmapFrame.Create(source));
             // The Bitmap reads from the stream for as long as it lives, so the stream stays open.
-            var stream = new MemoryStream();
-            encoder.Save(stream);
-            stream.Position = 0;
-            return new Bitmap(stream);
+            return new Bitmap(Encode(source, encoder));
         }
 
         /// <summary>
@@ -64,19 +60,20 @@ namespace Cvte.Windows.Media.Imaging
         /// </summary>
         public static void SaveToFile(this BitmapSource source, string path, bool isAsync)
         {
-            var encoder = new PngBitmapEncoder();
-            encoder.Frames.Add(BitmapFrame.Create(source));
-            byte[] bytes;
-            using (var stream = new MemoryStream())
-            {
-                encoder.Save(stream);
-                bytes = stream.ToArray();
-            }
-
+            var bytes = Encode(source, new PngBitmapEncoder()).ToArray();
             if (isAsync)
                 Task.Run(() => File.WriteAllBytes(path, bytes));
             else
                 File.WriteAllBytes(path, bytes);
+        }
+
+        private static MemoryStream Encode(BitmapSource source, BitmapEncoder encoder)
+        {
+            encoder.Frames.Add(BitmapFrame.Create(source));
+            var stream = new MemoryStream();
+            encoder.Save(stream);
+            stream.Position = 0;
+            return stream;
         }
     }
 }
