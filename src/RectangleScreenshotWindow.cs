@@ -479,7 +479,8 @@ namespace DesktopScreenshot
             {
                 top = this.ActualHeight - this.RootGrid.ActualHeight;
             }
-            this.AdjustButtonPosition(this.GetRootGridRect());
+            // The caller moves the box only after this, so the toolbar follows the new position.
+            this.AdjustButtonPosition(new Rect(left, top, this.RootGrid.Width, this.RootGrid.Height));
         }
 
         /// <summary>
