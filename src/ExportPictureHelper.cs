@@ -77,10 +77,11 @@ namespace DesktopScreenshot
                 {
                     image.Save(filePath);
                 }
-                catch (Exception)
+                catch (Exception ex)
                 {
-                    // Any save failure is reported as false, and savePath stays empty. It is set
-                    // only after a successful write.
+                    // Any save failure is shown to the user and reported as false, and savePath
+                    // stays empty. It is set only after a successful write.
+                    WinForm.MessageBox.Show(ex.Message, "保存截图失败");
                     return false;
                 }
                 savePath = filePath;
@@ -112,8 +113,9 @@ namespace DesktopScreenshot
                 {
                     image.SaveToFile(filePath, false);
                 }
-                catch (Exception)
+                catch (Exception ex)
                 {
+                    WinForm.MessageBox.Show(ex.Message, "保存截图失败");
                     return false;
                 }
                 savePath = filePath;

@@ -212,13 +212,14 @@ namespace DesktopScreenshot
             this._isMouseLeftButtonDown = false;
             this._stylusDevice = null;
 
-            // Any failure while cutting or saving is swallowed so the window still closes.
+            // Any failure while cutting or saving is shown to the user, and the window still closes.
             try
             {
                 this.CreateImage();
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                MessageBox.Show(this, ex.Message, "截图失败");
             }
 
             this.Close();
