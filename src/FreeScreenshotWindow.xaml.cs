@@ -298,10 +298,14 @@ namespace DesktopScreenshot
             newRect.Scale(Cvte.Windows.Dpi.System.FactorX, Cvte.Windows.Dpi.System.FactorY);
 
             BitmapSource shoImage = this.ShowImage.Source as BitmapSource;
-            var image = shoImage.ToBitmap(ImageFormat.Png);
+            BitmapSource res;
             // The rectangle is cropped first; the freehand clip is then applied to that crop
             // before export.
-            var res = ExportPictureHelper.ClipImage(image, newRect, ClippingShape.Rectangle).ToImageSource();
+            using (var image = shoImage.ToBitmap(ImageFormat.Png))
+            using (var cropped = ExportPictureHelper.ClipImage(image, newRect, ClippingShape.Rectangle))
+            {
+                res = cropped.ToImageSource();
+            }
 
 
             string clipImagePath;

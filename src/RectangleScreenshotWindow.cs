@@ -444,9 +444,11 @@ namespace DesktopScreenshot
             screenshotRect.Scale(Cvte.Windows.Dpi.System.FactorX, Cvte.Windows.Dpi.System.FactorY);
 
             string filePath;
-            ExportPictureHelper.ExportBitmapSourceAsync(
-                ExportPictureHelper.ClipImage((this.ShowImage.Source as BitmapSource).ToBitmap(ImageFormat.Jpg), screenshotRect, ClippingShape.Rectangle),
-                out filePath);
+            using (var snapshot = (this.ShowImage.Source as BitmapSource).ToBitmap(ImageFormat.Jpg))
+            using (var clipped = ExportPictureHelper.ClipImage(snapshot, screenshotRect, ClippingShape.Rectangle))
+            {
+                ExportPictureHelper.ExportBitmapSourceAsync(clipped, out filePath);
+            }
             this.Close();
         }
 
