@@ -220,7 +220,7 @@ namespace DesktopScreenshot
                 // vector, clamped to the window.
                 double left = this._rootGridRect.X + vector.X;
                 double top = this._rootGridRect.Y + vector.Y;
-                this.AdjustMagnifierPosition(ref left, ref top);
+                this.AdjustRootGridPosition(ref left, ref top);
                 Canvas.SetLeft(this.RootGrid, left);
                 Canvas.SetTop(this.RootGrid, top);
                 // The clip has to follow the box so the undimmed area moves with it.
@@ -453,7 +453,7 @@ namespace DesktopScreenshot
         }
 
         /// <summary>
-        /// The adjust magnifier position.
+        /// The adjust root grid position.
         /// </summary>
         /// <param name="left">
         /// The left.
@@ -461,7 +461,7 @@ namespace DesktopScreenshot
         /// <param name="top">
         /// The top.
         /// </param>
-        private void AdjustMagnifierPosition(ref double left, ref double top)
+        private void AdjustRootGridPosition(ref double left, ref double top)
         {
             // Keeps the moved box wholly inside the window. The far limits use the box's rendered
             // size.
