@@ -54,7 +54,7 @@ namespace DesktopScreenshot
         /// <param name="image"></param>
         /// <param name="savePath"></param>
         /// <returns></returns>
-        public static bool ExportBitmapSourceAsync(Bitmap image, out string savePath)
+        public static bool ExportImage(Bitmap image, out string savePath)
         {
             savePath = string.Empty;
             using (var saveFileDialog = GetImageExportDialog())
@@ -95,7 +95,7 @@ namespace DesktopScreenshot
         /// <param name="image"></param>
         /// <param name="savePath"></param>
         /// <returns></returns>
-        public static bool ExportBitmapSourceAsync(BitmapSource image, out string savePath)
+        public static bool ExportImage(BitmapSource image, out string savePath)
         {
             savePath = string.Empty;
             using (var saveFileDialog = GetImageExportDialog())

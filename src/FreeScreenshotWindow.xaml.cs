@@ -309,7 +309,7 @@ namespace DesktopScreenshot
 
 
             string clipImagePath;
-            ExportPictureHelper.ExportBitmapSourceAsync(ExportPictureHelper.ClipImage(newRect, res, this.ShowImage.Clip), out clipImagePath);
+            ExportPictureHelper.ExportImage(ExportPictureHelper.ClipImage(newRect, res, this.ShowImage.Clip), out clipImagePath);
         }
 
         #endregion

@@ -447,7 +447,7 @@ namespace DesktopScreenshot
             using (var snapshot = (this.ShowImage.Source as BitmapSource).ToBitmap(ImageFormat.Jpg))
             using (var clipped = ExportPictureHelper.ClipImage(snapshot, screenshotRect, ClippingShape.Rectangle))
             {
-                ExportPictureHelper.ExportBitmapSourceAsync(clipped, out filePath);
+                ExportPictureHelper.ExportImage(clipped, out filePath);
             }
             this.Close();
         }
