@@ -147,8 +147,8 @@ namespace DesktopScreenshot
         {
             // The casts cut off fractions toward zero, so (10.7, 5.2, 100.9, 50.5) becomes (10, 5,
             // 100, 50).
-            var doubleVal = new Rectangle((int)rect.X, (int)rect.Y, (int)rect.Width, (int)rect.Height);
-            return ClipImage(bitmap, doubleVal, shape);
+            var rectangle = new Rectangle((int)rect.X, (int)rect.Y, (int)rect.Width, (int)rect.Height);
+            return ClipImage(bitmap, rectangle, shape);
         }
 
         /// <summary>

@@ -242,26 +242,26 @@ namespace DesktopScreenshot
 
             // Every recorded point becomes a straight segment of one figure, and the figure closes
             // implicitly when used as a clip.
-            var pPoints = from x in this._stroke.StylusPoints
+            var pointQuery = from x in this._stroke.StylusPoints
                           select x.ToPoint();
 
-            IList<Point> points = pPoints as IList<Point> ?? pPoints.ToList();
+            IList<Point> points = pointQuery.ToList();
 
-            PathFigure myPathFigure = new PathFigure
+            PathFigure pathFigure = new PathFigure
             {
                 StartPoint = points.First()
             };
 
             foreach (var point in points.Skip(1))
             {
-                myPathFigure.Segments.Add(new LineSegment(point, isStroked: true));
+                pathFigure.Segments.Add(new LineSegment(point, isStroked: true));
             }
 
             // Nonzero fill keeps a trace that loops over itself fully clipped, where even-odd
             // would leave the overlapping loops as holes.
             this.ShowImage.Clip = new PathGeometry
             {
-                Figures = new PathFigureCollection() { myPathFigure },
+                Figures = new PathFigureCollection() { pathFigure },
                 FillRule = FillRule.Nonzero
             };
         }
@@ -297,11 +297,11 @@ namespace DesktopScreenshot
             // 1.25 becomes 125×62.5.
             newRect.Scale(Cvte.Windows.Dpi.System.FactorX, Cvte.Windows.Dpi.System.FactorY);
 
-            BitmapSource shoImage = this.ShowImage.Source as BitmapSource;
+            BitmapSource showImageSource = this.ShowImage.Source as BitmapSource;
             BitmapSource res;
             // The rectangle is cropped first; the freehand clip is then applied to that crop
             // before export.
-            using (var image = shoImage.ToBitmap(ImageFormat.Png))
+            using (var image = showImageSource.ToBitmap(ImageFormat.Png))
             using (var cropped = ExportPictureHelper.ClipImage(image, newRect, ClippingShape.Rectangle))
             {
                 res = cropped.ToImageSource();
