@@ -281,7 +281,7 @@ namespace DesktopScreenshot
         {
             e.Handled = true;
             var captureElement = sender as Border;
-            if (sender is Border)
+            if (captureElement != null)
             {
                 // Capturing the thumb keeps resizing going after the pointer leaves its 16-unit
                 // area.
@@ -376,7 +376,7 @@ namespace DesktopScreenshot
             e.Handled = true;
             this._isMouseLeftButtonDown = false;
             var captureElement = sender as Border;
-            if (!(sender is Border))
+            if (captureElement == null)
             {
                 return;
             }
