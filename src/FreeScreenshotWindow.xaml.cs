@@ -243,7 +243,7 @@ namespace DesktopScreenshot
             // Every recorded point becomes a straight segment of one figure, and the figure closes
             // implicitly when used as a clip.
             var pointQuery = from x in this._stroke.StylusPoints
-                          select x.ToPoint();
+                             select x.ToPoint();
 
             IList<Point> points = pointQuery.ToList();
 
